@@ -38,11 +38,11 @@ namespace KNmPr23mBD
         private void InicializaServer()
         {
             // This creates a new channel from the stored endpoint values. The old, broken channel
-            // is replaced and not closed.
+            // is aborted and replaced.
             Set_Appserver(g_valueA, g_valueB);
             // The stored login input is replayed on the new channel. A return of 1 means the
-            // server refused it. A return of 0 can also come from ProgramLogin's own handling of a
-            // dropped connection, and it does not stop the retry that follows.
+            // server refused it or the connection dropped again, and either stops the retry that
+            // follows.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -56,6 +56,10 @@ namespace KNmPr23mBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<KNmPr23mBD.ServiceReference.IKNmPr23mWCF>(valueA, valueB).Channel;
         }
         //******************************************************************************************************//
@@ -80,33 +84,17 @@ namespace KNmPr23mBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            // The server may already have applied the delta, so after the relogin it is not sent
+            // again: the caller gets the error and decides.
+            catch (CommunicationException ex)
             {
                 InicializaServer();
-                object valor2;
-                valor2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (valor2 == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return valor2;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object valor3;
-                valor3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (valor3 == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return valor3;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -337,13 +325,13 @@ namespace KNmPr23mBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -524,8 +512,8 @@ namespace KNmPr23mBD
         }
 
         /// <summary>
-        /// Runs SQL on the server. A dropped connection or a timeout triggers one relogin and one
-        /// repeat, so a statement that already ran before the drop can run twice.
+        /// Runs SQL on the server. A dropped connection or a timeout triggers one relogin but no
+        /// repeat, because the statement may already have run before the drop.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -543,23 +531,15 @@ namespace KNmPr23mBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
-                object[] datain = (object[])pDataIN;
-                object[] dataoutobject;
-                int dataoutint = com.EjecutarSQL(datain, out dataoutobject, out pStError);
-                pDataOUT = dataoutobject;//out
-                return dataoutint;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] datain = (object[])pDataIN;
-                object[] dataoutobject;
-                int dataoutint = com.EjecutarSQL(datain, out dataoutobject, out pStError);
-                pDataOUT = dataoutobject;//out
-                return dataoutint;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -26,6 +26,12 @@ namespace KNmPr23mBD.Tests
             return server.ProgramLogin(new object[] { "admin", clave }, out dataOut, out error);
         }
 
+        void Drop()
+        {
+            host.Close();
+            host = AppServer.AppServer.Start(Port);
+        }
+
         object Records(string provider, int count, string sql, object param, out int recsOut)
         {
             object result = server.AS_GetRecords(provider, count, out recsOut, 0, sql, ref param, ref owner);
@@ -46,6 +52,8 @@ namespace KNmPr23mBD.Tests
             Assert.Equal(new object[] { "admin" }, dataOut);
             Assert.Equal(1, Login("mala"));
             Assert.Equal("Usuario o clave incorrectos", error);
+            Drop();
+            Assert.Equal(1, server.ProgramLogin(new object[] { "admin", "clave" }, out dataOut, out error));
         }
 
         [Fact]
@@ -153,14 +161,16 @@ namespace KNmPr23mBD.Tests
         }
 
         [Fact]
-        public void DroppedConnection_LogsInAgainAndRepeatsTheCall()
+        public void DroppedConnection_LogsInAgainAndRepeatsOnlyReads()
         {
             Login("clave");
-            host.Close();
-            host = AppServer.AppServer.Start(Port);
+            Drop();
             Assert.Equal(new object[] { new object[] { "Ana" } }, Employees(1));
-            host.Close();
-            host = AppServer.AppServer.Start(Port);
+            Drop();
+            int errors;
+            Assert.Throws<COMException>(() => server.AS_ApplyUpdates("empleados", new object[] { new object[] { 40, "Luz" } }, 0, out errors, ref owner));
+            Drop();
+            Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "INSERT INTO empleados VALUES (41, 'Noe')" }, out dataOut, out error));
             Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT nombre FROM empleados WHERE codigo = @p0", 2 }, out dataOut, out error));
             Assert.Equal(new object[] { new object[] { "Luis" } }, dataOut);
         }
