@@ -32,14 +32,14 @@ namespace KNmPr23mBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
         //***
         private void InicializaServer()
         {
             // This creates a new channel from the stored endpoint values. The old, broken channel
             // is aborted and replaced.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // The stored login input is replayed on the new channel. A return of 1 means the
             // server refused it or the connection dropped again, and either stops the retry that
             // follows.
@@ -52,15 +52,15 @@ namespace KNmPr23mBD
         /// This replaces the channel whenever it is called, including after a login. A later call
         /// therefore needs ProgramLogin again before the server accepts the session.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<KNmPr23mBD.ServiceReference.IKNmPr23mWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<KNmPr23mBD.ServiceReference.IKNmPr23mWCF>(host, port).Channel;
         }
         //******************************************************************************************************//
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -578,7 +578,7 @@ namespace KNmPr23mBD
         /// This is the non-provider part of the COM surface. Its members share the channel and
         /// session of KNmPr23m.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

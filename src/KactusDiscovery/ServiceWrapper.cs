@@ -8,18 +8,18 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Opens a new channel of contract T to the application server at
-    /// net.tcp://valueA:valueB/ followed by the contract's name. Each instance makes its own
+    /// net.tcp://host:port/ followed by the contract's name. Each instance makes its own
     /// factory and channel.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             // The contract requires a session; security is off, as Mono has no Windows security.
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             KnownTypesSerializerBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
