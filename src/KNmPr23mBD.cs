@@ -60,7 +60,7 @@ namespace KNmPr23mBD
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<KNmPr23mBD.ServiceReference.IKNmPr23mWCF>(host, port).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmPr23mWCF>(host, port).Channel;
         }
         //******************************************************************************************************//
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -119,7 +119,7 @@ namespace KNmPr23mBD
             object[] Param;
             // The service takes an array. A non-array value, such as a single variant, is wrapped
             // in a one-element array, so a scalar 5 becomes { 5 }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 Param = (object[])Params;
             }
@@ -130,8 +130,7 @@ namespace KNmPr23mBD
             }
             try
             {
-                object resultado;
-                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Param, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Param, ref OwnerData);
                 // The caller always receives an empty string back in Params, never the array the
                 // server returned.
                 Params = "";
@@ -144,8 +143,7 @@ namespace KNmPr23mBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object resultado2;
-                resultado2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Param, ref OwnerData);
+                object resultado2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Param, ref OwnerData);
                 Params = "";
                 return resultado2;
 
@@ -153,8 +151,7 @@ namespace KNmPr23mBD
             catch (TimeoutException)
             {
                 InicializaServer();
-                object resultado2;
-                resultado2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Param, ref OwnerData);
+                object resultado2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Param, ref OwnerData);
                 Params = "";
                 return resultado2;
             }
@@ -463,8 +460,7 @@ namespace KNmPr23mBD
             {
                 // pDataIN must be an object[].
                 object[] datain = (object[])pDataIN;
-                int dataoutobject = com.GenerarRMT(datain);
-                return dataoutobject;
+                return com.GenerarRMT(datain);
             }
             catch (FaultException ex)
             {
@@ -524,7 +520,7 @@ namespace KNmPr23mBD
                 object[] datain = (object[])pDataIN;
                 object[] dataoutobject;
                 int dataoutint = com.EjecutarSQL(datain, out dataoutobject, out pStError);
-                pDataOUT = dataoutobject;//out
+                pDataOUT = dataoutobject;
                 return dataoutint;
             }
             catch (FaultException ex)
