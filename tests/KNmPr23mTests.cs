@@ -179,7 +179,6 @@ namespace KNmPr23mBD.Tests
         public void Errors_ReachTheCallerAsCOMException()
         {
             server.Set_Appserver("localhost", Port.ToString());
-           
             Assert.Throws<COMException>(() => server.ProgramLogin("admin", out dataOut, out error));
         }
 
